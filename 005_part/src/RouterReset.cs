@@ -61,7 +61,7 @@ namespace SELNONO
                     // ログインパスワードを入力する
                     try
                     {
-                        IWebElement elem = driver.FindElement(By.Id(""));
+                        IWebElement elem = driver.FindElement(By.Id("txtPwd"));
                         elem.SendKeys(password);
 
                         IWebElement elem1 = driver.FindElement(By.Id("btnLogin"));

@@ -180,6 +180,20 @@ namespace SHDocVw
 	[TypeIdentifier("eab22ac0-30c1-11cf-a7eb-0000c05bae0b", "SHDocVw.DWebBrowserEvents2_OnQuitEventHandler")]
 	public delegate void DWebBrowserEvents2_OnQuitEventHandler();
 	[ComImport]
+	[Guid("EAB22AC1-30C1-11CF-A7EB-0000C05BAE0B")]
+	[TypeIdentifier]
+	public interface IWebBrowser
+	{
+	}
+	[ComImport]
+	[Guid("D30C1661-CDAF-11D0-8A3E-00C04FC9E26E")]
+	[TypeIdentifier]
+	public interface InternetExplorer : IWebBrowser2
+	{
+		event DWebBrowserEvents2_DocumentCompleteEventHandler DocumentComplete;
+		event DWebBrowserEvents2_OnQuitEventHandler OnQuit;
+	}
+	[ComImport]
 	[DefaultMember("Name")]
 	[Guid("0002DF05-0000-0000-C000-000000000046")]
 	[TypeIdentifier]

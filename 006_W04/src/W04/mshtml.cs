@@ -30,6 +30,38 @@ namespace mshtml
 		[DispId(-2147417079)]
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
 		void click();
+
+		[DispId(-2147417085)]
+		string innerText
+		{
+			[DispId(-2147417085)]
+			[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+			[return: MarshalAs(UnmanagedType.BStr)]
+			get;
+		}
+
+		[DispId(-2147417084)]
+		string outerHTML
+		{
+			[DispId(-2147417084)]
+			[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+			[return: MarshalAs(UnmanagedType.BStr)]
+			get;
+		}
+	}
+	[ComImport]
+	[TypeIdentifier]
+	[Guid("332C4425-26CB-11D0-B483-00C04FD90119")]
+	public interface IHTMLDocument2
+	{
+		[DispId(1004)]
+		IHTMLElement body
+		{
+			[DispId(1004)]
+			[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+			[return: MarshalAs(UnmanagedType.Interface)]
+			get;
+		}
 	}
 
 	[ComImport]

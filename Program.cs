@@ -11,10 +11,13 @@ namespace RouterResetProgram
             { "BELNENIX", BELNENIX.RouterReset.Execute },
             { "SB_HW", SB_HW.RouterReset.Execute },
             { "SELNONO", SELNONO.RouterReset.Execute },
+            { "501HW", _501HW.RouterReset.Execute },
+            { "W04", W04.RouterReset.Execute },
         };
 
         // 使い方：RouterReset.exe 機種 アドレス(末尾は/) ID パスワード
         // 戻り値：0：成功、1：失敗、2：引数の誤り
+        [STAThread]
         public static int Main(string[] args)
         {
             if (args.Length != 4 || !models.ContainsKey(args[0]))

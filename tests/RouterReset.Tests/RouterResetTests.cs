@@ -4,7 +4,7 @@ using Xunit;
 
 namespace RouterReset.Tests
 {
-    // Each job through the program's start, against the stand-in router and the stand-in Edge driver.
+    // Each job through the program's start, against the stand-in router, Edge driver and IE.
     public class RouterResetTests
     {
         static RouterResetTests()
@@ -16,6 +16,8 @@ namespace RouterReset.Tests
         [InlineData("BELNENIX", "W04", "reboot")]
         [InlineData("SB_HW", "501HW", "reboot")]
         [InlineData("SELNONO", "SELNONO", "all-reset")]
+        [InlineData("501HW", "501HW", "reboot")]
+        [InlineData("W04", "W04", "reboot")]
         public void ResetsTheRouter(string model, string kind, string reset)
         {
             using (var router = new StandIn("router.py", kind, "admin", "secret"))
@@ -31,6 +33,8 @@ namespace RouterReset.Tests
         [InlineData("BELNENIX", "W04")]
         [InlineData("SB_HW", "501HW")]
         [InlineData("SELNONO", "SELNONO")]
+        [InlineData("501HW", "501HW")]
+        [InlineData("W04", "W04")]
         public void AWrongPasswordLeavesTheRouterAsItWas(string model, string kind)
         {
             using (var router = new StandIn("router.py", kind, "admin", "secret"))

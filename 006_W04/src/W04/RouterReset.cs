@@ -171,6 +171,39 @@ namespace W04
 		 
 		static bool ie_quit = false;
 		static bool is_reboot = false;
+
+		//4.Execute
+		public static bool Execute(string ipAddr, string id, string password)
+		{
+			_url = ipAddr;
+			_id = id;
+			_password = password;
+			state = State.Start;
+			exit = false;
+			ie_quit = false;
+			is_reboot = false;
+			timeover = 20 * 4;
+
+			IE = new InternetExplorer();
+			IE.DocumentComplete += IE_DocumentComplete;
+			IE.OnQuit += IE_OnQuit;
+			timer1 = new System.Timers.Timer(250);
+			timer1.Elapsed += timer1_Elapsed;
+			timer1.Start();
+			IE.Navigate(_url);
+
+			while (!exit)
+			{
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(100);
+			}
+			timer1.Stop();
+			if (!ie_quit)
+			{
+				IE.Quit();
+			}
+			return is_reboot;
+		}
 	}
 }
 namespace SHDocVw
@@ -187,6 +220,7 @@ namespace SHDocVw
 	}
 	[ComImport]
 	[Guid("D30C1661-CDAF-11D0-8A3E-00C04FC9E26E")]
+	[CoClass(typeof(InternetExplorerClass))]
 	[TypeIdentifier]
 	public interface InternetExplorer : IWebBrowser2
 	{

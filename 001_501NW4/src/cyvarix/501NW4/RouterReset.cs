@@ -33,6 +33,49 @@ namespace _501HW
         static bool is_reboot = false;
         static List<string> _log;
         /// <summary>
+        /// ルーターを再起動する
+        /// </summary>
+        /// <param name="ipAddr">アドレス（末尾は/）</param>
+        /// <param name="id">なし</param>
+        /// <param name="password">ログインパスワード</param>
+        /// <returns>true：再起動した、false：失敗</returns>
+        public static bool Execute(string ipAddr, string id, string password)
+        {
+            _url = ipAddr;
+            _id = id;
+            _password = password;
+            _log = new List<string>();
+            state = State.Start;
+            exit = false;
+            ie_quit = false;
+            is_reboot = false;
+            timeover = 80;
+
+            IE = new SHDocVw.InternetExplorer();
+            IE.DocumentComplete += IE_DocumentComplete;
+            IE.OnQuit += IE_OnQuit;
+            timer1 = new System.Timers.Timer(250);
+            timer1.Elapsed += timer1_Elapsed;
+            timer1.Start();
+            IE.Navigate(_url + "html/home.html");
+
+            while (!exit)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(100);
+            }
+            timer1.Stop();
+            if (!ie_quit)
+            {
+                IE.Quit();
+            }
+            foreach (string line in _log)
+            {
+                Logger.Info(line);
+            }
+            return is_reboot;
+        }
+        /// <summary>
         /// タイマーイベント
         /// </summary>
         /// <param name="sender"></param>

@@ -77,11 +77,7 @@ namespace RouterReset.Tests
         [Fact]
         public void AServerThatCannotBeReachedThrows()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            UseProxy(port);
+            UseProxy(StandIn.FreePort());
 
             Assert.Throws<WebException>(() => License.trial("user@example.com", "app1"));
         }

@@ -18,10 +18,7 @@ namespace RouterReset.Tests
 
         public StandIn(string script, params string[] args)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            Port = FreePort();
             var info = new ProcessStartInfo("python3", string.Format("{0} {1} {2}", Path.Combine(Root, "stubs", script), Port, string.Join(" ", args)))
             {
                 UseShellExecute = false,
@@ -48,6 +45,16 @@ namespace RouterReset.Tests
         {
             process.Kill();
             process.WaitForExit();
+        }
+
+        // A port of 127.0.0.1 that nothing listens on.
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         private static string FindRoot(string dir)

@@ -59,6 +59,7 @@ namespace LicenseUtility
                 while (ip.MoveNext() && sub.MoveNext())
                 {
                     IPAddress x = IPAddress.Parse(ip.Current.ToString());
+                    if (x.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork) continue;
                     IPAddress y = IPAddress.Parse(sub.Current.ToString());
                     IPAddress2 ipaddress = new IPAddress2(x, y, name,macAddress);
                     list.Add(ipaddress);

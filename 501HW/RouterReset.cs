@@ -96,10 +96,10 @@ namespace _501HW
                         {
                             elem.click();
 
-                            var elem_system = doc.getElementById("reboot") as mshtml.IHTMLElement2;
-                            if (elem_system != null)
+                            var elem_reboot = doc.getElementById("reboot") as mshtml.IHTMLElement2;
+                            if (elem_reboot != null)
                             {
-                                foreach (IHTMLElement elem1 in elem_system.getElementsByTagName("a"))
+                                foreach (IHTMLElement elem1 in elem_reboot.getElementsByTagName("a"))
                                 {
                                     elem1.click();
                                     _log.Add(DateTime.Now.ToString("yyyyMMddHHmmss") + " reboot");
@@ -174,10 +174,10 @@ namespace _501HW
                             using (System.IO.FileStream fs = new System.IO.FileStream("home.html",
                                 System.IO.FileMode.Create))
                             {
-                                using (System.IO.StreamWriter sr = new System.IO.StreamWriter(fs, Encoding.UTF8))
+                                using (System.IO.StreamWriter sw = new System.IO.StreamWriter(fs, Encoding.UTF8))
                                 {
                                     var d = IE.Document as IHTMLDocument2;
-                                    sr.WriteLine(d.body.outerHTML);
+                                    sw.WriteLine(d.body.outerHTML);
                                 }
                             }
 

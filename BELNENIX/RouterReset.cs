@@ -22,16 +22,16 @@ namespace BELNENIX
                     driver.Manage().Window.Size = new System.Drawing.Size(800, 600);
                     driver.Manage().Window.Position = new System.Drawing.Point(0, 0);
 
-                    string str = ipAddr;
-                    driver.Navigate().GoToUrl(str);
+                    string url = ipAddr;
+                    driver.Navigate().GoToUrl(url);
                     System.Threading.Thread.Sleep(100);
 
                     DateTime endTime;
                     endTime = DateTime.Now.AddSeconds(10);
                     while (endTime > DateTime.Now)
                     {
-                        str = driver.Url;
-                        if (str == ipAddr + "html/login.htm") { break; };
+                        url = driver.Url;
+                        if (url == ipAddr + "html/login.htm") { break; };
                         System.Threading.Thread.Sleep(100);
                     }
 
@@ -45,20 +45,20 @@ namespace BELNENIX
                     endTime = DateTime.Now.AddSeconds(10);
                     while (endTime > DateTime.Now)
                     {
-                        str = driver.Url;
-                        if (str == ipAddr + "html/status.htm") { break; };
+                        url = driver.Url;
+                        if (url == ipAddr + "html/status.htm") { break; };
                         System.Threading.Thread.Sleep(100);
                     }
 
-                    str = ipAddr + "html/reboot.htm";
-                    driver.Navigate().GoToUrl(str);
+                    url = ipAddr + "html/reboot.htm";
+                    driver.Navigate().GoToUrl(url);
                     System.Threading.Thread.Sleep(100);
 
                     endTime = DateTime.Now.AddSeconds(10);
                     while (endTime > DateTime.Now)
                     {
-                        str = driver.Url;
-                        if (str == ipAddr + "html/reboot.htm") { break; };
+                        url = driver.Url;
+                        if (url == ipAddr + "html/reboot.htm") { break; };
                         System.Threading.Thread.Sleep(100);
                     }
 
@@ -79,8 +79,8 @@ namespace BELNENIX
                         endTime = DateTime.Now.AddSeconds(65);
                         while (endTime > DateTime.Now)
                         {
-                            str = driver.Url;
-                            if (str == ipAddr + "html/login.htm") { break; };
+                            url = driver.Url;
+                            if (url == ipAddr + "html/login.htm") { break; };
                             System.Threading.Thread.Sleep(100);
                         }
                     }

@@ -91,7 +91,7 @@ namespace _501HW
                     {
                         // リブートボタンをクリック
                         var doc = IE.Document as IHTMLDocument3;
-                        var elem = doc.getElementById("system") as mshtml.IHTMLElement;
+                        var elem = doc.getElementById("system");
                         if (elem != null)
                         {
                             elem.click();
@@ -144,13 +144,13 @@ namespace _501HW
                         }
 
                         var doc = IE.Document as IHTMLDocument3;
-                        var elem = doc.getElementById("settings") as mshtml.IHTMLElement;
+                        var elem = doc.getElementById("settings");
                         if (elem != null)
                         {
                             _log.Add(DateTime.Now.ToString("yyyyMMddHHmmss") + " setting");
                             elem.click();
                         }
-                        var elem_password = doc.getElementById("password") as mshtml.IHTMLElement;
+                        var elem_password = doc.getElementById("password");
                         if (elem_password != null)
                         {
                             elem_password.setAttribute("value", _password);
@@ -192,7 +192,7 @@ namespace _501HW
                     {
                         var doc = IE.Document as IHTMLDocument3;
                         {
-                            var elem_reboot = doc.getElementById("button_reboot") as mshtml.IHTMLElement;
+                            var elem_reboot = doc.getElementById("button_reboot");
                             if (elem_reboot != null)
                             {
                                 elem_reboot.click();

@@ -1,7 +1,6 @@
 using OpenQA.Selenium;
 using OpenQA.Selenium.Edge;
 using System;
-using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Threading;
 
@@ -32,8 +31,7 @@ namespace SB_HW
                     item.SendKeys(password);
 
                     IWebElement pop_login = driver.FindElement(By.Id("pop_login"));
-                    ReadOnlyCollection<IWebElement> aaa = pop_login.FindElements(By.TagName("a"));
-                    foreach (IWebElement srch in aaa)
+                    foreach (IWebElement srch in pop_login.FindElements(By.TagName("a")))
                     {
                         if (srch.Text == "ログイン")
                         {
@@ -74,8 +72,7 @@ namespace SB_HW
                         item.Click();
 
                         IWebElement pop_confirm = driver.FindElement(By.Id("pop_confirm"));
-                        ReadOnlyCollection<IWebElement> bbb = pop_confirm.FindElements(By.TagName("a"));
-                        foreach (IWebElement srch in bbb)
+                        foreach (IWebElement srch in pop_confirm.FindElements(By.TagName("a")))
                         {
                             if (srch.Text == "はい")
                             {

@@ -78,7 +78,7 @@ namespace W04
 					object targetFrameName = Type.Missing;
 					object postData = Type.Missing;
 					object headers = Type.Missing;
-					((IWebBrowser2)w).Navigate(_url+ "html/reboot.htm", ref flags, ref targetFrameName, ref postData, ref headers);
+					w.Navigate(_url+ "html/reboot.htm", ref flags, ref targetFrameName, ref postData, ref headers);
 				}
 				else if (w.LocationURL.IndexOf("html/reboot.htm") >= 0)
 				{

@@ -23,7 +23,6 @@ namespace W04
 			Reboot, //再起動
 		}
 		// define the event handlers
-		//1.IE_DocumentComplete
 		static void IE_DocumentComplete(
 			object pDisp, ref object URL)
 		{
@@ -111,13 +110,11 @@ namespace W04
 		static bool exit = false;
 		static int timeover = 20 * 4;
 
-		//2.IE_OnQuit
 		static void IE_OnQuit()
 		{
 			exit = true;
 			ie_quit = true;
 		}
-		//3.OnTimer
 		static void timer1_Elapsed(object sender, ElapsedEventArgs e)
 		{
 			if (wait > 0)
@@ -172,7 +169,6 @@ namespace W04
 		static bool ie_quit = false;
 		static bool is_reboot = false;
 
-		//4.Execute
 		public static bool Execute(string ipAddr, string id, string password)
 		{
 			_url = ipAddr;
